@@ -19,6 +19,7 @@ namespace KBpLiqinBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBpLiqinWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKBpLiqinWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBpLiqinWCF/AS_GetParams", ReplyAction="http://kactus/IKBpLiqinWCF/AS_GetParamsResponse")]
