@@ -22,9 +22,14 @@ namespace KBpLiqinBD.Tests
             return liqin;
         }
 
-        private static KBpLiqin Login(int serverPort = 0)
+        private static KBpLiqin Login()
         {
-            KBpLiqin liqin = Connect(serverPort == 0 ? port : serverPort);
+            return Login(port);
+        }
+
+        private static KBpLiqin Login(int serverPort)
+        {
+            KBpLiqin liqin = Connect(serverPort);
             Assert.Equal(0, liqin.ProgramLogin(new object[] { "ana" }, out object data, out string error));
             return liqin;
         }
