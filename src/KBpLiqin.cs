@@ -16,7 +16,7 @@ namespace KBpLiqinBD
     public class KBpLiqin : IKBpLiqin, Midas.IAppServer, IDisposable
     {
         /// <summary>
-        /// WCF channel for the session-bound service contract. It is replaced on every
+        /// WCF channel for the session-bound service contract. It is aborted and replaced on every
         /// Set_Appserver call, so any session state on the server belongs to the latest channel
         /// only.
         /// </summary>
@@ -58,6 +58,12 @@ namespace KBpLiqinBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The previous channel, dead after a lost connection or not, is released before it is
+            // replaced.
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             // Until this runs, com is null and every call fails. The general catch then reports
             // the NullReferenceException as a COM error.
             com = new ServiceWrapper<KBpLiqinBD.ServiceReference.IKBpLiqinWCF>(valueA, valueB).Channel;

@@ -1,4 +1,5 @@
 using System;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Threading;
 using AppServer;
@@ -48,6 +49,16 @@ namespace KBpLiqinBD.Tests
             object[] session = (object[])data;
             Assert.Equal("ana", session[0]);
             Assert.IsType<int>(session[1]);
+        }
+
+        [Fact]
+        public void Set_AppserverAgainReleasesTheOldChannel()
+        {
+            int own = Listener.Start(0, 600);
+            KBpLiqin liqin = Login(own);
+            liqin.Set_Appserver("localhost", own.ToString());
+            Assert.Equal(0, liqin.ProgramLogin(new object[] { "ana" }, out object data, out string error));
+            Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == own && c.State == TcpState.Established);
         }
 
         [Fact]
