@@ -44,20 +44,15 @@ namespace KBpLiqinBD.Tests
         [Fact]
         public void ProgramLoginReturnsTheUserAndSession()
         {
-            KBpLiqin liqin = Connect(port);
+            int own = Listener.Start(0, 600);
+            KBpLiqin liqin = Connect(own);
             Assert.Equal(0, liqin.ProgramLogin(new object[] { "ana" }, out object data, out string error));
             object[] session = (object[])data;
             Assert.Equal("ana", session[0]);
             Assert.IsType<int>(session[1]);
-        }
-
-        [Fact]
-        public void Set_AppserverAgainReleasesTheOldChannel()
-        {
-            int own = Listener.Start(0, 600);
-            KBpLiqin liqin = Login(own);
+            // Connecting again leaves one connection to the server open, not two.
             liqin.Set_Appserver("localhost", own.ToString());
-            Assert.Equal(0, liqin.ProgramLogin(new object[] { "ana" }, out object data, out string error));
+            Assert.Equal(0, liqin.ProgramLogin(new object[] { "ana" }, out data, out error));
             Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == own && c.State == TcpState.Established);
         }
 
