@@ -24,8 +24,8 @@ namespace KBpLiqinBD
         private object g_data_in;
         private System.Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Text shown to the COM caller after a timeout or lost connection on calls that do not
         /// reconnect. It asks the user to log in again.
@@ -44,20 +44,20 @@ namespace KBpLiqinBD
         {
             // Must run before the login: the old channel is dead, and ProgramLogin calls whichever
             // channel is current.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
         #region IKBpLiqin Members
 
         /// <summary>
-        /// Stores the two values so InicializaServer can rebuild the channel later with the same
-        /// arguments.
+        /// Stores the host (valueA) and port (valueB) so InicializaServer can rebuild the channel
+        /// later with the same arguments.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // The previous channel, dead after a lost connection or not, is released before it is
             // replaced.
             if (com != null)

@@ -3,7 +3,7 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Opens the WCF channel of contract T on the application server. The address is
-    /// net.tcp://valueA:valueB/ followed by the contract's name without its leading I, so
+    /// net.tcp://host:port/ followed by the contract's name without its leading I, so
     /// IKBpLiqinWCF is served at net.tcp://HOST:PORT/KBpLiqinWCF.
     /// </summary>
     public class ServiceWrapper<T>
@@ -11,12 +11,12 @@ namespace KactusDiscovery
         private readonly ChannelFactory<T> factory;
 
         /// <summary>
-        /// valueA is the application server's host name, valueB its port. The binding carries a
-        /// session, which the contract requires, and no security.
+        /// The application server's host name and port. The binding carries a session, which the
+        /// contract requires, and no security.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            string address = "net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1);
+            string address = "net.tcp://" + host + ":" + port + "/" + typeof(T).Name.Substring(1);
             factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(address));
         }
 
