@@ -224,9 +224,9 @@ namespace KBpLiqinBD
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, par_data_in);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -253,9 +253,9 @@ namespace KBpLiqinBD
                 InicializaServer();
                 return com.AS_GetProviderNames();
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -278,9 +278,9 @@ namespace KBpLiqinBD
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -303,9 +303,9 @@ namespace KBpLiqinBD
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -327,13 +327,13 @@ namespace KBpLiqinBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException fex)
+            catch (System.ServiceModel.CommunicationException cex)
             {
-                throw new COMException(fex.Message );
+                throw new COMException(cex.Message);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -409,17 +409,17 @@ namespace KBpLiqinBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException fex)
+            catch (System.ServiceModel.CommunicationException cex)
             {
-                throw new COMException(fex.GetType().FullName + Message);
+                throw new COMException(cex.GetType().FullName + Message);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + Message);
+                throw new COMException(tex.GetType().FullName + Message);
             }
-            catch (Exception fex)
+            catch (Exception ex)
             {
-                throw new COMException(fex.GetType().FullName + fex.Message);
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
         }
         /// <summary>
@@ -436,17 +436,17 @@ namespace KBpLiqinBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException fex)
+            catch (System.ServiceModel.CommunicationException cex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
-            catch (Exception fex)
+            catch (Exception ex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + fex.Message);
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
         }
         public void ActualizarSalidas(string pStCodProg)
@@ -459,17 +459,17 @@ namespace KBpLiqinBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException fex)
+            catch (System.ServiceModel.CommunicationException cex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
-            catch (Exception fex)
+            catch (Exception ex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + fex.Message);
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
         }
         /// <summary>
@@ -489,17 +489,17 @@ namespace KBpLiqinBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException fex)
+            catch (System.ServiceModel.CommunicationException cex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
-            catch (Exception fex)
+            catch (Exception ex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + fex.Message);
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
 
         }
@@ -518,17 +518,17 @@ namespace KBpLiqinBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException fex)
+            catch (System.ServiceModel.CommunicationException cex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
-            catch (Exception fex)
+            catch (Exception ex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + fex.Message);
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
         }
         /// <summary>
@@ -545,17 +545,17 @@ namespace KBpLiqinBD
             {
                 throw new COMException(fex.Message);
             }
-            catch (System.ServiceModel.CommunicationException fex)
+            catch (System.ServiceModel.CommunicationException cex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(cex.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException fex)
+            catch (System.TimeoutException tex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + Message);
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
-            catch (Exception fex)
+            catch (Exception ex)
             {
-                throw new COMException(fex.GetType().FullName + "  " + fex.Message);
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
         }
         /// <summary>
