@@ -22,7 +22,7 @@ namespace KBpLiqinBD
         /// </summary>
         private KBpLiqinBD.ServiceReference.IKBpLiqinWCF com;
         private object g_data_in;
-        private System.Object g_data_out;
+        private object g_data_out;
         private string g_Txterror;
         private string g_host;
         private string g_port;
@@ -511,8 +511,7 @@ namespace KBpLiqinBD
             try
             {
                 object[] par_pDataIN = (object[])pDataIN;
-                int pIRes = com.GenerarRMT(par_pDataIN);
-                return pIRes;
+                return com.GenerarRMT(par_pDataIN);
             }
             catch (System.ServiceModel.FaultException fex)
             {
